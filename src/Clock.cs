@@ -83,7 +83,7 @@ public class Clock : MonoBehaviour
             timeDisplay.text = currentHour.ToString().PadLeft(2, '0') + ":" + currentMinute.ToString().PadLeft(2, '0');
             //trick to display the time fast and balanced
             if (i<5) timeDisplay.fontSize += 1;
-            else if (i>_min - 5) timeDisplay.fontSize-= 1;
+            else if (i>_min - 4) timeDisplay.fontSize-= 1;
             yield return new WaitForSeconds(wait);
         }
             DisplayTime();
