@@ -135,13 +135,15 @@ public static class Program
             foreach (Component c in t.gameObject.GetComponents<Component>())
             {
                 if (c is TextMeshProUGUI text && text.enabled && text.text.Trim() != "") lines.Add(path + ": " + text.text.Trim());
-                if (c is Image image && image.enabled && image.sprite != null) lines.Add(path + ": [" + image.sprite.name + "]");
+                if (c is Image image && image.enabled && image.sprite != null) lines.Add(path + ": [" + image.sprite.name + "]" + Tint(image.color));
             }
             foreach (Transform child in t) Add(child, path + "/");
         }
         foreach (GameObject root in Player.Roots) Add(root.transform, "");
         return lines;
     }
+
+    static string Tint(Color32 c) => c.r + c.g + c.b + c.a == 4 * 255 ? "" : $" #{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}";
 
     /// <summary>The lines gone since the last screen printed (- line) and the new ones (+ line).</summary>
     public static List<string> Changes(List<string> screen)

@@ -176,6 +176,11 @@ public static class Scene
         GameObject smg = app.gameObject;
         SMGManager manager = smg.AddComponent<SMGManager>();
         locator.SMGManager = manager;
+        // The app stays active when closed, so opening it runs what its OnEnable runs.
+        smg.GetComponent<Toggle>().onValueChanged.AddListener(on =>
+        {
+            if (on) manager.OnEnableSim();
+        });
         GameObject routePrompt = Go("RoutePrompt", smg, false);
         Button promptButton = Btn(Go("Yes", routePrompt), null);
         GameObject nodePrompt = Go("NodePrompt", smg, false);

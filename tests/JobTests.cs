@@ -169,7 +169,7 @@ public class JobTests : Game
     {
         PlayTutorial();
         PlayToMiasPhoto();
-        Do("toggle SMG", "call SMG OnEnableSim", "wait");
+        Do("toggle SMG", "wait");
         Assert.True(Shows("Phone/SMG/RachelCard/Count1: 1/2"));
         Assert.True(Shows("Phone/SMG/RachelCard/Pic: [Rachel_smg1]"));
         Do("click RachelCard/Next");
@@ -257,7 +257,7 @@ public class JobTests : Game
     public void PatreonItemsStayLockedInThisVersion()
     {
         PlayTutorial();
-        Do("toggle SMG", "call SMG OnEnableSim", "call SMG/Endings SetActive True", "call SMG/Progress SetActive True",
+        Do("toggle SMG", "call SMG/Endings SetActive True", "call SMG/Progress SetActive True",
             "call SMG SetProgressionChartMenuForHeroine LisaChart");
         Assert.True(Shows("Phone/SMG/Endings/Patreon ending/Name: Patreon Exclusive"));
         Assert.True(Shows("Phone/SMG/Progress/Viewport/LisaChart/route2.bonus/Lock: [patreon]"));
