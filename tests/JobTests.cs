@@ -179,6 +179,10 @@ public class JobTests : Game
         Do("click LisaCard/Route", "click RoutePrompt/Yes", "wait");
         Assert.Equal("route2", PlayerPrefs.GetString("currentRoute"));
         Assert.Equal(3, Children("lisa/Viewport/Window"));
+        Do("toggle SMG", "click RachelCard/Route", "click RoutePrompt/Yes");
+        Assert.Equal("Switch assignment", Get<TextMeshProUGUI>("RachelCard/Route/Label").text);
+        Assert.Equal("route1", PlayerPrefs.GetString("currentRoute"));
+        Assert.True(Shows("Phone/PopupAlert(Clone)/Name: Contact Mia"));
 
         Do("call SMG/Progress SetActive True", "call SMG SetProgressionChartMenuForHeroine RachelChart");
         Assert.False(Program.Find("route1.root11/Cover").activeSelf);
