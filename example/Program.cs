@@ -87,10 +87,20 @@ public static class Program
     {
         foreach (object component in target.GetComponents<Component>().Prepend<object>(target))
         {
-            MethodInfo m = component.GetType().GetMethods().FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
-            if (m == null) continue;
-            m.Invoke(component, m.GetParameters().Select((p, i) => Arg(p.ParameterType, args[i])).ToArray());
-            return;
+            foreach (MethodInfo m in component.GetType().GetMethods().Where(x => x.Name == method && x.GetParameters().Length == args.Length))
+            {
+                object[] values;
+                try
+                {
+                    values = m.GetParameters().Select((p, i) => Arg(p.ParameterType, args[i])).ToArray();
+                }
+                catch (FormatException)
+                {
+                    continue; // another overload may take these words
+                }
+                m.Invoke(component, values);
+                return;
+            }
         }
         Console.WriteLine("? no method " + method + " on " + target.name);
     }
