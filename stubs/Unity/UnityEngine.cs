@@ -28,7 +28,7 @@ namespace UnityEngine
 
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        public static T Instantiate<T>(T original) where T : Object
+        static T Instantiate<T>(T original) where T : Object
         {
             var map = new Dictionary<Object, Object>();
             GameObject source = original is Component c ? c.gameObject : (GameObject)(Object)original;
@@ -290,7 +290,7 @@ namespace UnityEngine
     /// <summary>The host's part: the scene's objects, the lifecycle and the player loop.</summary>
     public static class Player
     {
-        public const float FrameTime = 1f / 60f, FixedTime = 0.02f;
+        const float FrameTime = 1f / 60f, FixedTime = 0.02f;
         internal static List<GameObject> objects = new List<GameObject>();
         internal static List<Coroutine> coroutines = new List<Coroutine>();
         internal static List<Object> destroyQueue = new List<Object>();
@@ -299,7 +299,6 @@ namespace UnityEngine
         internal static int frame;
         internal static double time, fixedTime;
         public static bool quit { get; internal set; }
-        public static double Time => time;
 
         /// <summary>Ends the scene that is loaded and opens the save folder for the next.</summary>
         public static void Reset(string saveFolder)
@@ -494,8 +493,6 @@ namespace UnityEngine
             set => localPosition = parentTransform == null ? value : value - parentTransform.position;
         }
 
-        public void SetParent(Transform p) => SetParent(p, true);
-
         public void SetParent(Transform p, bool worldPositionStays)
         {
             bool was = gameObject.activeInHierarchy;
@@ -551,7 +548,6 @@ namespace UnityEngine
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-        public override string ToString() => $"({x:0.##}, {y:0.##})";
     }
 
     public struct Vector3
@@ -562,7 +558,6 @@ namespace UnityEngine
         public static Vector3 one => new Vector3(1, 1, 1);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public override string ToString() => $"({x:0.##}, {y:0.##}, {z:0.##})";
     }
 
     /// <summary>Kept as its Euler angles: nothing here renders a rotation.</summary>
@@ -580,7 +575,6 @@ namespace UnityEngine
         public static Color white => new Color(1, 1, 1);
         public static Color black => new Color(0, 0, 0);
         public static Color green => new Color(0, 1, 0);
-        public override string ToString() => $"RGBA({r:0.###}, {g:0.###}, {b:0.###}, {a:0.###})";
     }
 
     public struct Color32
