@@ -68,12 +68,7 @@ namespace UnityEngine
         public GameObject(string name, params Type[] types)
         {
             this.name = name;
-            bool ui = types.Length > 0 && types[0] == typeof(RectTransform);
-            Attach(ui ? new RectTransform() : new Transform());
-            foreach (Type t in types.Skip(ui ? 1 : 0))
-            {
-                AddComponent(t);
-            }
+            Attach(types.Contains(typeof(RectTransform)) ? new RectTransform() : new Transform());
             Player.objects.Add(this);
         }
 
