@@ -28,7 +28,7 @@ public class JobTests : Game
         Assert.True(Get<ProgNode>("route1.root11").isOn);
         Assert.True(Shows("Phone/Home/Wallpaper: [route0_1]"));
         Do("click LockScreen", "toggle Messenger", "click MiaContact");
-        Assert.Equal("[route0_1]", "[" + Get<Image>("Camera/Shot").sprite.name + "]");
+        Assert.Equal("route0_1", Get<Image>("Camera/Shot").sprite.name);
         NoErrors();
     }
 
@@ -219,7 +219,7 @@ public class JobTests : Game
     public void AppsOpenCloseAndHandBackToTheirMenu()
     {
         Do("click LockScreen", "toggle Gallery", "wait");
-        Assert.Equal(Vector3.one.x, Program.Find("Gallery").transform.localScale.x);
+        Assert.Equal(1, Program.Find("Gallery").transform.localScale.x);
         Assert.Equal(0, Program.Find("Gallery").transform.localPosition.x);
         Do("call Gallery CallbackFromMenu SMG", "call Gallery ToggleOffWithCallback", "toggle Gallery", "wait");
         Assert.True(Get<Toggle>("SMG").isOn);

@@ -298,12 +298,7 @@ namespace UnityEngine
         /// <summary>Ends the scene that is loaded and opens the save folder for the next.</summary>
         public static void Reset(string saveFolder)
         {
-            foreach (GameObject go in objects)
-            {
-                go.destroyed = true;
-                go.components.ForEach(c => c.destroyed = true);
-            }
-            objects.Clear(); coroutines.Clear(); destroyQueue.Clear(); pressed.Clear(); keysDown.Clear();
+            objects.ToList().ForEach(MarkDestroyed); coroutines.Clear(); destroyQueue.Clear(); pressed.Clear(); keysDown.Clear();
             loaded = quit = false; frame = 0; time = fixedTime = 0;
             Directory.CreateDirectory(saveFolder);
             Application.persistentDataPath = Path.GetFullPath(saveFolder);
