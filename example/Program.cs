@@ -42,6 +42,7 @@ public static class Program
         string[] words = command.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return Screen();
         GameObject target = words.Length > 1 ? Find(words[1]) : null;
+        GameObject blocked = words.Skip(1).Select(Find).FirstOrDefault(Blocked);
         try
         {
             switch (words[0])
@@ -52,6 +53,9 @@ public static class Program
                     return Screen();
                 case "key":
                     Player.Press(Enum.Parse<KeyCode>(words[1]));
+                    break;
+                case "call" or "click" or "toggle" or "hover" or "leave" when blocked != null:
+                    Console.WriteLine("? " + command + " (" + blocked.name + " takes no pointer events: a CanvasGroup on it or above it blocks raycasts)");
                     break;
                 case "call" when target != null && words.Length > 2:
                     Call(target, words[2], words.Skip(3).ToArray());
@@ -103,6 +107,17 @@ public static class Program
             }
         }
         Console.WriteLine("? no method " + method + " on " + target.name);
+    }
+
+    /// <summary>As in Unity's event system, a CanvasGroup that blocks no raycasts keeps pointer
+    /// events from its object and everything under it.</summary>
+    static bool Blocked(GameObject go)
+    {
+        for (Transform t = go?.transform; t != null; t = t.parent)
+        {
+            if (t.GetComponent<CanvasGroup>()?.blocksRaycasts == false) return true;
+        }
+        return false;
     }
 
     static object Arg(Type type, string word)

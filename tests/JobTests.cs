@@ -187,6 +187,9 @@ public class JobTests : Game
         Do("call SMG/Progress SetActive True", "call SMG SetProgressionChartMenuForHeroine RachelChart");
         Assert.False(Program.Find("route1.root11/Cover").activeSelf);
         Assert.True(Program.Find("route1.root12/Cover").activeSelf);
+        Do("click route1.root12", "click NodePrompt/Confirm", "call route2.bonus SetSaveState", "wait");
+        Assert.False(Program.Find("NodePrompt").activeSelf);
+        Assert.Equal("route1", PlayerPrefs.GetString("currentRoute"));
         Do("click route1.root11", "click NodePrompt/Confirm", "wait");
         Assert.Equal("route1", PlayerPrefs.GetString("currentRoute"));
         Assert.Equal(1, Children("rachel/Viewport/Window"));
