@@ -65,6 +65,7 @@ public static class Scene
         ServerLocator locator = phone.AddComponent<ServerLocator>();
         locator.MainCanvas = phone.AddComponent<Canvas>();
         locator.AC = phone.AddComponent<Animator>();
+        phone.AddComponent<ToggleGroup>().allowSwitchOff = true;
 
         AppAnimation cameraApp = App("Camera", phone);
         PhoneCamera camera = cameraApp.gameObject.AddComponent<PhoneCamera>();
@@ -269,6 +270,8 @@ public static class Scene
         GameObject go = Go(name, parent);
         AppAnimation app = go.AddComponent<AppAnimation>();
         Toggle toggle = go.AddComponent<Toggle>();
+        // The app toggles sit in the phone's group: one app open at a time, or none.
+        toggle.group = parent.GetComponent<ToggleGroup>();
         toggle.onValueChanged.AddListener(on =>
         {
             go.SetActive(true);

@@ -140,6 +140,7 @@ public class JobTests : Game
         Assert.True(Get<Image>("mia/CamShade").enabled);
         Do("toggle Camera", "click Camera/Shoot");
         Assert.True(Get<Toggle>("Messenger").isOn);
+        Assert.False(Get<Toggle>("Camera").isOn);
         Assert.Equal("image.png", Get<TextMeshProUGUI>("mia/Input").text);
         Do("click mia/Input");
         Assert.Equal("route0_1", Program.Find("mia/Viewport/Window").transform.GetChild(0).GetComponentInChildren<Image>().sprite.name);
@@ -224,8 +225,9 @@ public class JobTests : Game
         Do("click LockScreen", "toggle Gallery", "wait");
         Assert.Equal(1, Program.Find("Gallery").transform.localScale.x);
         Assert.Equal(0, Program.Find("Gallery").transform.localPosition.x);
-        Do("call Gallery CallbackFromMenu SMG", "call Gallery ToggleOffWithCallback", "toggle Gallery", "wait");
+        Do("call Gallery CallbackFromMenu SMG", "call Gallery ToggleOffWithCallback", "wait");
         Assert.True(Get<Toggle>("SMG").isOn);
+        Assert.False(Get<Toggle>("Gallery").isOn);
         Assert.Equal(700, Program.Find("Gallery").transform.localPosition.x);
         Do("toggle Messenger", "click OperatorContact", "click HomeButton", "wait");
         Assert.All(new[] { "Messenger", "SMG", "operator" }, app => Assert.Equal(700, Program.Find(app).transform.localPosition.x));

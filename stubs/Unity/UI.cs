@@ -70,19 +70,40 @@ namespace UnityEngine.UI
     public class Toggle : Selectable
     {
         bool value;
+        ToggleGroup toggleGroup;
         public UnityEvent<bool> onValueChanged { get; } = new UnityEvent<bool>();
 
-        /// <summary>Setting a new value fires onValueChanged.</summary>
+        public ToggleGroup group
+        {
+            get => toggleGroup;
+            set
+            {
+                toggleGroup?.toggles.Remove(this);
+                toggleGroup = value;
+                toggleGroup?.toggles.Add(this);
+            }
+        }
+
+        /// <summary>Setting a new value fires onValueChanged. A toggle of a group that turns on
+        /// turns the others off first; the last one on stays on unless the group allows all off.</summary>
         public bool isOn
         {
             get => value;
             set
             {
                 if (this.value == value) return;
+                if (!value && group != null && !group.allowSwitchOff && !group.toggles.Any(t => t != this && t.isOn)) return;
                 this.value = value;
+                if (value && group != null) group.toggles.Where(t => t != this).ToList().ForEach(t => t.isOn = false);
                 onValueChanged.Invoke(value);
             }
         }
+    }
+
+    public class ToggleGroup : MonoBehaviour
+    {
+        public bool allowSwitchOff;
+        internal readonly List<Toggle> toggles = new List<Toggle>();
     }
 
     public class ScrollRect : MonoBehaviour
