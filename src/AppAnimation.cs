@@ -22,6 +22,7 @@ public class AppAnimation : MonoBehaviour
     {
         // The object must already be active, because a coroutine cannot start on an inactive
         // GameObject.
+        StopAllCoroutines();
         StartCoroutine(EnableAnimationC());
     }
 

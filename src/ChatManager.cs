@@ -364,7 +364,7 @@ public class ChatManager : MonoBehaviour
             string tagKey = splitTag[0].Trim();
             string tagValue = splitTag[1].Trim();
 
-            if (hasTag)
+            if (hasTag && tagKey == "chat")
             {
                 chatName = "more that one chat found";
                 Debug.LogError(chatName);
@@ -425,7 +425,7 @@ public class ChatManager : MonoBehaviour
             {
                 foreach (string c in tagValue.Split(","))
                 {
-                    FindChatByName(c).gameObject.SetActive(true);
+                    FindChatByName(c.Trim()).gameObject.SetActive(true);
                 }
             }
         }

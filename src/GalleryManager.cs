@@ -128,6 +128,8 @@ public class GalleryManager : MonoBehaviour
 
     public void LoadGallery()
     {
+        //UNLOCK ORDERS OF THE ITEMS PLACED SO FAR
+        List<int> placedOrders = new List<int>();
         //FOR ALL THE LISTS
         foreach (List<GalleryItemSO> route in routeRef.Values)
         {
@@ -142,7 +144,8 @@ public class GalleryManager : MonoBehaviour
                     t.GetComponent<GalleryItem>().SetGalleryItem(item);
                     //SET GI IN THE GALLERY
                     t.SetParent(GalleryContentField.transform, false);
-                    t.SetSiblingIndex(item.unlockOrder);
+                    t.SetSiblingIndex(placedOrders.FindAll(o => o < item.unlockOrder).Count);
+                    placedOrders.Add(item.unlockOrder);
                 }
             }
         }

@@ -38,6 +38,8 @@ public class LockScreen : MonoBehaviour
                 int _minute = currentRollingTimeTarget % 100;
                 clock.SetTime(_hour, _minute);
             }
+            TimeSkipRolling = null;
+            currentRollingTimeTarget = 0;
         }
         ServerLocator.Instance.AudioManager.StopPlayingSound("clockTicking", 0.07f);
         StartCoroutine(DisapperanceAnimationC());

@@ -84,7 +84,7 @@ public class ProgNode : MonoBehaviour
                     text.enabled = false;
                     cover.SetActive(true);
                     if (rodOfAtos != null)
-                        rodOfAtos.SetActive(true);
+                        rodOfAtos.SetActive(false);
                     cg.blocksRaycasts = false;
                 }
             }

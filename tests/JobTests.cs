@@ -52,6 +52,8 @@ public class JobTests : Game
         Assert.True(Shows("Phone/Messenger/Contacts/RachelContact/Name: Rachel"));
         Assert.False(Shows("Phone/Messenger/Contacts/OperatorContact/Name: Operator"));
         Assert.Equal("route1", PlayerPrefs.GetString("currentRoute"));
+        Assert.Equal("rachel", Get<ChatManager>("Messenger").activeChat.chatName);
+        Assert.True(Program.Find("mia").activeSelf);
         Assert.All(new[] { "route1.root11", "route2.root1", "routeAlice.chat1", "routeHalloween.halloween1", "routeChristmas.chat1", "routeAshley.chat1" },
             node => Assert.True(Get<ProgNode>(node).isOn));
         NoErrors();

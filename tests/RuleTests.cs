@@ -87,11 +87,15 @@ public class RuleTests : Game
         Assert.Equal(new[] { 21, 30 }, clock.GetTime());
 
         chats.SetDaySkip("Sunday", 715);
-        Do("wait 2", "click LockScreen");
+        Do("wait 2", "click LockScreen", "wait");
         Assert.Equal(new[] { 7, 15 }, clock.GetTime());
+        clock.SetTime(9, 0);
         chats.SetDaySkip("Monday", 0);
+        Do("wait 0.5", "click LockScreen", "wait");
+        Assert.Equal(new[] { 9, 0 }, clock.GetTime());
+        chats.SetDaySkip("Tuesday", 0);
         Do("wait 2", "click LockScreen");
-        Assert.Equal(new[] { 7, 15 }, clock.GetTime());
+        Assert.Equal(new[] { 9, 0 }, clock.GetTime());
         Assert.DoesNotContain("error:", Log.ToString());
     }
 

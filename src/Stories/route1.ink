@@ -1,12 +1,12 @@
-# chats: rachel,mia
+# chats: rachel, mia
 VAR RachelContact = true
 VAR MiaContact = false
 VAR PatreonMode = false
 
 === route1 ===
 = root11
-#chat: rachel
-Hey, it's Rachel from school. #sp: speaker
+#chat: rachel #sp: speaker
+Hey, it's Rachel from school.
 Hi Rachel! #sp: mc
 Look at this. #sp: speaker
 route1_0 #ph: speaker

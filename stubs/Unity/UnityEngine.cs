@@ -239,6 +239,8 @@ namespace UnityEngine
         {
             if (routine != null) routine.stopped = true;
         }
+
+        public void StopAllCoroutines() => Player.coroutines.ForEach(c => { if (c.owner == this) c.stopped = true; });
     }
 
     public class ScriptableObject : Object
