@@ -174,6 +174,10 @@ public class ChatManager : MonoBehaviour
 
     public void LoadSaveState(string route, string path, string[] contacts)
     {
+        if (activeChat != null)
+        {
+            activeChat.ResetChat();
+        }
         // set the last route
         PlayerPrefs.SetString("currentRoute", route);
 

@@ -197,6 +197,10 @@ public class JobTests : Game
         Assert.Equal("route1", PlayerPrefs.GetString("currentRoute"));
         Assert.Equal(1, Children("rachel/Viewport/Window"));
         Assert.Equal(0, Children("mia/Viewport/Window"));
+        Do("click AliceCard/Route", "click RoutePrompt/Yes", "toggle Messenger", "click AliceContact", "toggle SMG",
+            "call SMG/Progress SetActive True", "click route1.root11", "click NodePrompt/Confirm", "wait");
+        Assert.Equal(1, Children("rachel/Viewport/Window"));
+        Assert.Equal("Hi Rachel!", Get<TextMeshProUGUI>("rachel/Input").text.Trim());
 
         Do("call SMG OnHALLOWEENSim");
         Assert.True(Program.Find("HalloweenCard").activeSelf);
