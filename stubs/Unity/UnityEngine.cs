@@ -462,7 +462,7 @@ namespace UnityEngine
         internal static void Disable(Behaviour b, bool stopCoroutines)
         {
             b.enabledCalled = false;
-            if (stopCoroutines) coroutines.ForEach(c => { if (c.owner == b) c.stopped = true; });
+            if (stopCoroutines) (b as MonoBehaviour)?.StopAllCoroutines();
             b.Call("OnDisable");
         }
     }
