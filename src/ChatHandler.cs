@@ -140,8 +140,8 @@ public class ChatHandler : MonoBehaviour
             SkipBlocked = true;
             Viewport.sizeDelta = viewportChoiceSizeDelta;
             ChoiceUI.SetActive(true);
-            Choice1.text = FixRedactedUnityProblemsWithText(currentChoices[0].text);
-            Choice2.text = FixRedactedUnityProblemsWithText(currentChoices[1].text);
+            Choice1.text = UnescapeUnicode(currentChoices[0].text);
+            Choice2.text = UnescapeUnicode(currentChoices[1].text);
         }
         else chMan.ContinueChat();
     }
@@ -197,7 +197,7 @@ public class ChatHandler : MonoBehaviour
                         if (skipActive) TypingReference = StartCoroutine(TypingDelay(0, 0.1f, 0));
                         else
                         {
-                            InputField.text = FixRedactedUnityProblemsWithText(currentLine);
+                            InputField.text = UnescapeUnicode(currentLine);
                             InputField.color = Color.white;
                             typeOfInput = 0; inputEnabled = true; //calling PrintMessage by button
                         }
@@ -383,16 +383,16 @@ public class ChatHandler : MonoBehaviour
     {
         Transform chatPrefab;
         //for backlog to capture the speaker ID
-        string debugSpeaker; string debugLine = currentLine.Trim();
+        string backlogSpeaker; string backlogLine = currentLine.Trim();
 
-        if (_speakerID == 0) { chatPrefab = mcMsgPrefab; debugSpeaker = "#sp:mc"; }
-        else if (_speakerID == 1) { chatPrefab = msgPrefab; debugSpeaker = "#sp:speaker"; }
-        else if (_speakerID == 2) { chatPrefab = timePassedPrefab; debugSpeaker = "#sp:pause"; }
-        else { chatPrefab = null; debugSpeaker = null; Debug.LogError("wrong speaker ID"); }
+        if (_speakerID == 0) { chatPrefab = mcMsgPrefab; backlogSpeaker = "#sp:mc"; }
+        else if (_speakerID == 1) { chatPrefab = msgPrefab; backlogSpeaker = "#sp:speaker"; }
+        else if (_speakerID == 2) { chatPrefab = timePassedPrefab; backlogSpeaker = "#sp:pause"; }
+        else { chatPrefab = null; backlogSpeaker = null; Debug.LogError("wrong speaker ID"); }
 
-        lastMessage.text = FixRedactedUnityProblemsWithText(currentLine);
+        lastMessage.text = UnescapeUnicode(currentLine);
         Transform msg = Instantiate(chatPrefab, Vector3.zero, Quaternion.identity);
-        msg.GetComponentInChildren<TextMeshProUGUI>().text = FixRedactedUnityProblemsWithText(currentLine);
+        msg.GetComponentInChildren<TextMeshProUGUI>().text = UnescapeUnicode(currentLine);
         // The newest bubble becomes the first child, so the chat window's children run from newest
         // to oldest.
         msg.SetParent(ChatWindow.transform, false); msg.SetAsFirstSibling();
@@ -404,14 +404,14 @@ public class ChatHandler : MonoBehaviour
         else
         {
             if (_speakerID != 2)
-                PopupMessage.Create(this, ContactPic.sprite, ContactName.text, FixRedactedUnityProblemsWithText(currentLine));
+                PopupMessage.Create(this, ContactPic.sprite, ContactName.text, UnescapeUnicode(currentLine));
         }
 
         LayoutRebuilder.ForceRebuildLayoutImmediate(_cwindowRT);
         // Player bubbles and time markers need their own rebuild as well as the window's.
         if (_speakerID == 0 || _speakerID == 2) LayoutRebuilder.ForceRebuildLayoutImmediate(msg.GetComponent<RectTransform>());
 
-        baMan.WriteBacklogLine(chatName, debugLine+debugSpeaker);
+        baMan.WriteBacklogLine(chatName, backlogLine+backlogSpeaker);
         //dis-play choices
         DisplayChoices();
     }
@@ -419,11 +419,11 @@ public class ChatHandler : MonoBehaviour
     void PrintPhoto(int _speakerID)
     {
         Transform chatPrefab;
-        string debugSpeaker, debugLine = currentLine.Trim();
+        string backlogSpeaker, backlogLine = currentLine.Trim();
 
-        if (_speakerID == 0) { chatPrefab = mcPhotoPrefab; debugSpeaker = "#ph:mc"; }
-        else if (_speakerID == 1) { chatPrefab = photoPrefab; debugSpeaker = "#ph:speaker"; }
-        else {chatPrefab = null; debugSpeaker = null; Debug.LogError("wrong speaker ID");
+        if (_speakerID == 0) { chatPrefab = mcPhotoPrefab; backlogSpeaker = "#ph:mc"; }
+        else if (_speakerID == 1) { chatPrefab = photoPrefab; backlogSpeaker = "#ph:speaker"; }
+        else {chatPrefab = null; backlogSpeaker = null; Debug.LogError("wrong speaker ID");
         }
 
         if (photoBuffer == null) Debug.LogError("no photo to print");
@@ -443,7 +443,7 @@ public class ChatHandler : MonoBehaviour
         // Cleared so the next pending item is treated as text unless a new ph tag sets it.
         photoBuffer = null;
 
-        baMan.WriteBacklogLine(chatName, debugLine + debugSpeaker);
+        baMan.WriteBacklogLine(chatName, backlogLine + backlogSpeaker);
 
         DisplayChoices();
     }
@@ -551,9 +551,9 @@ public class ChatHandler : MonoBehaviour
         else if (_speaker == "pause") { chatPrefab = timePassedPrefab; }
         else { chatPrefab = null; Debug.LogError("wrong speaker ID (backlog)"); }
 
-        lastMessage.text = FixRedactedUnityProblemsWithText(_message);
+        lastMessage.text = UnescapeUnicode(_message);
         Transform msg = Instantiate(chatPrefab, Vector3.zero, Quaternion.identity);
-        msg.GetComponentInChildren<TextMeshProUGUI>().text = FixRedactedUnityProblemsWithText(_message);
+        msg.GetComponentInChildren<TextMeshProUGUI>().text = UnescapeUnicode(_message);
         msg.SetParent(ChatWindow.transform, false); msg.SetAsFirstSibling();
     }
 
@@ -615,14 +615,14 @@ public class ChatHandler : MonoBehaviour
         PrintPhoto(speakerID);
     }
     #endregion
-    #region REGEX - SPACE REMOVE
-    string FixRedactedUnityProblemsWithText(string m_Label)
+    #region REGEX - UNICODE ESCAPES
+    string UnescapeUnicode(string text)
     {
-        m_Label = new Regex(@"(?<!\\)(?:\\u[0-9a-fA-F]{4}|\\U[0-9a-fA-F]{8})").Replace(m_Label, (Match match) =>
+        text = new Regex(@"(?<!\\)(?:\\u[0-9a-fA-F]{4}|\\U[0-9a-fA-F]{8})").Replace(text, (Match match) =>
             !match.Value.StartsWith(@"\U") ?
                 char.ConvertFromUtf32(int.Parse(match.Value.Replace(@"\u", ""), System.Globalization.NumberStyles.HexNumber)) :
                 char.ConvertFromUtf32(int.Parse(match.Value.Replace(@"\U", ""), System.Globalization.NumberStyles.HexNumber)));
-        return m_Label;
+        return text;
     }
     #endregion
 
