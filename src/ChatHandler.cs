@@ -296,12 +296,7 @@ public class ChatHandler : MonoBehaviour
                     else
                     {
                         string[] args = tagValue.Split("_");
-                        bool set;
-
-                        if (int.Parse(args[1]) == 0)
-                            set = false; else set = true;
-
-                        chMan.SetContact(set, args[0]);
+                        chMan.SetContact(int.Parse(args[1]) != 0, args[0]);
                     }
                     break;
 

@@ -560,20 +560,17 @@ public class ChatManager : MonoBehaviour
 
         foreach (TextAsset r in serializedRouteList)
         {
-            string _name = r.name;
-            routeDictionary.Add(_name, r);
+            routeDictionary.Add(r.name, r);
         }
 
         foreach (ChatHandler c in serializedChatList)
         {
-            string _name = c.chatName;
-            chatDictionary.Add(_name, c);
+            chatDictionary.Add(c.chatName, c);
         }
 
         foreach (GameObject c in serializedContactList)
         {
-            string _name = c.name;
-            contactDictionary.Add(_name, c);
+            contactDictionary.Add(c.name, c);
         }
     }
 }

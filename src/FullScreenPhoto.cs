@@ -14,8 +14,7 @@ public class FullScreenPhoto : MonoBehaviour
         giso = _so;
         mainPhoto.sprite = _so.sprite;
         RectTransform rectTransform = mainPhoto.rectTransform;
-        bool _rotation = _so.isHorisontal;
-        if(_rotation == true) {
+        if(_so.isHorisontal == true) {
             scaleFactor = 0.33f;
         } else {
             scaleFactor = -0.25f;

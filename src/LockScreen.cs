@@ -20,8 +20,8 @@ public class LockScreen : MonoBehaviour
     }
 
     private void OnEnable() {
-        int[] _ta = clock.GetTime();
-        LSClock.text = _ta[0].ToString().PadLeft(2, '0') + " : " + _ta[1].ToString().PadLeft(2, '0');
+        int[] timeArray = clock.GetTime();
+        LSClock.text = timeArray[0].ToString().PadLeft(2, '0') + " : " + timeArray[1].ToString().PadLeft(2, '0');
         if(loadedIn == false) {
             loadedIn = true;
             return;

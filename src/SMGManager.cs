@@ -178,7 +178,7 @@ public class SMGManager : MonoBehaviour
         }
 
         string galleryInfo = totalUnlockedGalleryItems.ToString() + "/" + totalGalleryItems.ToString();
-        float fraction = totalUnlockedGalleryItems * 1.0f / ((totalGalleryItems * 1.0f));
+        float fraction = totalUnlockedGalleryItems * 1.0f / totalGalleryItems;
         switch (_heroineName)
         {
             case "rachel":
@@ -227,37 +227,31 @@ public class SMGManager : MonoBehaviour
         progNodeList = new List<ProgNode>();
 		foreach (Transform t in RachelProgChart)
 		{
-            t.TryGetComponent<ProgNode>(out ProgNode pn);
             progNodeList.Add(t.GetComponent<ProgNode>());
 		}
 
         foreach (Transform t in LisaProgChart)
 		{
-            t.TryGetComponent<ProgNode>(out ProgNode pn);
             progNodeList.Add(t.GetComponent<ProgNode>());
         }
 
         foreach (Transform t in AliceProgChart)
 		{
-            t.TryGetComponent<ProgNode>(out ProgNode pn);
             progNodeList.Add(t.GetComponent<ProgNode>());
         }
 
         foreach (Transform t in HalloweenProgChart)
         {
-            t.TryGetComponent<ProgNode>(out ProgNode pn);
             progNodeList.Add(t.GetComponent<ProgNode>());
         }
 
         foreach (Transform t in AshleyProgChart)
         {
-            t.TryGetComponent<ProgNode>(out ProgNode pn);
             progNodeList.Add(t.GetComponent<ProgNode>());
         }
 
         foreach (Transform t in ChristmasProgChart)
         {
-            t.TryGetComponent<ProgNode>(out ProgNode pn);
             progNodeList.Add(t.GetComponent<ProgNode>());
         }
     }
