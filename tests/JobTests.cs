@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>One test a job of JOBS.md, played from the start as the player plays it.</summary>
+/// <summary>One test for each thing the game does, played from the start as the player plays it.</summary>
 public class JobTests : Game
 {
     [Fact]

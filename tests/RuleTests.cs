@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The rules that the jobs rest on, through the same scene.</summary>
+/// <summary>The rules that those things rest on, through the same scene.</summary>
 public class RuleTests : Game
 {
     static string[] Sprites(string path) => Program.Find(path).transform.Cast<Transform>()
